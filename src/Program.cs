@@ -192,15 +192,15 @@ namespace Helix_Helper_Bridge
                     // Create data
                     COPYDATASTRUCT cds;
                     cds.dwData = (IntPtr)0;
-                    // Byte count of the UTF-16 message plus one, so "Hi" gives 4 + 1 = 5. The
+                    // Byte count of the UTF-16 message plus its two-byte terminator, so "Hi" gives 4 + 2 = 6. The
                     // receiver reads cbData bytes from lpData, so changing the encoding here
                     // without changing the marshalling of lpData makes the count disagree with the
                     // data sent.
-                    cds.cbData = Encoding.Unicode.GetBytes(message).Length + 1;
+                    cds.cbData = Encoding.Unicode.GetBytes(message).Length + 2;
                     cds.lpData = message;
 
                     // Send message to the main window of the found process
-                    IntPtr Helix_Dev_Suite_Window_Handle = Process.GetProcessesByName(processName)[0].MainWindowHandle;
+                    IntPtr Helix_Dev_Suite_Window_Handle = item.MainWindowHandle;
 
                     int ress = 10;
                     // SendMessage blocks until the target window has handled WM_COPYDATA, so the

@@ -18,7 +18,7 @@ typedef struct {
 
 int SendMessage(void *hWnd, int Msg, intptr_t wParam, COPYDATASTRUCT *lParam)
 {
-    /* cbData / 2 UTF-16 characters, as the receiver reads them; each takes at most 3 bytes in UTF-8 */
+    /* cbData / 2 UTF-16 characters, terminator included, where printing stops; each takes at most 3 bytes in UTF-8 */
     size_t inLeft = (size_t)(lParam->cbData / 2) * 2;
     size_t outLeft = inLeft / 2 * 3;
     char *text = malloc(outLeft + 1);

@@ -93,7 +93,7 @@ namespace Helix_Helper_Bridge.Tests
                 string output = Run("Helix_Dev_Suite", "Hello_Word!");
                 Assert.Contains("PARAM SEND: Helix_Dev_Suite Hello_Word!", output);
                 Assert.Contains($"ProcessName: Helix_Dev_Suite ID: {suite.Id}", output);
-                Assert.Contains("Msg=0x4A wParam=10 cbData=55 lpData=Helix_Dev_Suite Hello_Word!\n", output);
+                Assert.Contains("Msg=0x4A wParam=10 cbData=56 lpData=Helix_Dev_Suite Hello_Word!\n", output);
             }
             finally
             {
