@@ -105,11 +105,8 @@ namespace Helix_Helper_Bridge
             // dot net try/catch as this's need
             try
             {
-                // This test is for when there are parameters on the string
-                string[] param = args.Skip(1).ToArray();
                 // The whole args array is joined, including args[0], so the receiver gets the
                 // process name too: "Helix_Dev_Suite Hello_Word!" is sent as that full string.
-                // param is not used for the message.
                 string stringToSend = String.Join(" ", args);
 
                 Console.WriteLine("PARAM SEND: " + stringToSend);
@@ -126,8 +123,6 @@ namespace Helix_Helper_Bridge
                 // Print the except error exception
                 Console.WriteLine(e);
 
-                // This test is for when there are parameters on the string
-                string[] param = args.Skip(1).ToArray();
                 string stringToSend = String.Join(" ", args);
 
                 Console.WriteLine("PARAM TO SEND: " + stringToSend);
