@@ -186,7 +186,7 @@ namespace Helix_Helper_Bridge
 
                     // Create data
                     COPYDATASTRUCT cds;
-                    cds.dwData = (IntPtr)0;
+                    cds.dwData = IntPtr.Zero;
                     // Byte count of the UTF-16 message plus its two-byte terminator, so "Hi" gives 4 + 2 = 6. The
                     // receiver reads cbData bytes from lpData, so changing the encoding here
                     // without changing the marshalling of lpData makes the count disagree with the
@@ -197,11 +197,10 @@ namespace Helix_Helper_Bridge
                     // Send message to the main window of the found process
                     IntPtr Helix_Dev_Suite_Window_Handle = item.MainWindowHandle;
 
-                    int ress = 10;
                     // SendMessage blocks until the target window has handled WM_COPYDATA, so the
                     // bridge returns only after the receiver is done. The wParam value 10 reaches
                     // the receiver as wParam and the return value is ignored.
-                    SendMessage(Helix_Dev_Suite_Window_Handle, WM_COPYDATA, new IntPtr(ress), ref cds);
+                    SendMessage(Helix_Dev_Suite_Window_Handle, WM_COPYDATA, new IntPtr(10), ref cds);
 
                     Console.WriteLine("--------------------------------[BRIDGE END CALL]--------------------------------");
 
