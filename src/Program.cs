@@ -195,12 +195,12 @@ namespace Helix_Helper_Bridge
                     cds.lpData = message;
 
                     // Send message to the main window of the found process
-                    IntPtr Helix_Dev_Suite_Window_Handle = item.MainWindowHandle;
+                    IntPtr Main_Window_Handle = item.MainWindowHandle;
 
                     // SendMessage blocks until the target window has handled WM_COPYDATA, so the
                     // bridge returns only after the receiver is done. The wParam value 10 reaches
                     // the receiver as wParam and the return value is ignored.
-                    SendMessage(Helix_Dev_Suite_Window_Handle, WM_COPYDATA, new IntPtr(10), ref cds);
+                    SendMessage(Main_Window_Handle, WM_COPYDATA, new IntPtr(10), ref cds);
 
                     Console.WriteLine("--------------------------------[BRIDGE END CALL]--------------------------------");
 
